@@ -1,0 +1,10 @@
+namespace Landevio.eBinder.Models
+{
+    /// <summary>
+    /// Response received when executing a workflow
+    /// </summary>
+    public class ResponseExecuteWorkflow : ResponseBase
+    {
+    }
+    
+}

@@ -1,0 +1,10 @@
+namespace Landevio.eBinder.Models
+{
+    /// <summary>
+    /// Adds no members; only the ResponseBase data is read.
+    /// </summary>
+    public class ResponseRemoveUserFromTeam : ResponseBase
+    {
+
+    }
+}
