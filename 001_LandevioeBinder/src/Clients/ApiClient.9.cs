@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Landevio.eBinder.Models;
 using Landevio.eBinder.Utilities;
+using ResponseStudyDocument = Landevio.eBinder.Models.Middleware.ResponseStudyDocument;
 
 namespace Landevio.eBinder.Clients
 {
@@ -405,6 +406,7 @@ public ResponseRoleManagement RoleManagement(string teamId, Object payload, stri
 
 
                 response = client.Execute(request);
+                var StudyDocumentResponseBase = new ResponseBase { StatusCode = (int)response.StatusCode };
 
                 try
                 {
@@ -426,9 +428,5 @@ public ResponseRoleManagement RoleManagement(string teamId, Object payload, stri
             }
         }
 
-
-
-
-        private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
     }
 }

@@ -46,6 +46,19 @@ namespace Landevio.eBinder.Models
         public string Message { get; set; }
 
         /// <summary>
+        /// Reply of a study startup call, which the client nests under "studystartup".
+        /// </summary>
+        [JsonProperty("studystartup")]
+        public Newtonsoft.Json.Linq.JToken StudyStartup { get; set; }
+
+        /// <summary>
+        /// Error body returned with a 401, 403 or 422.
+        /// </summary>
+        public class JsonErrorProperty : ErrorModel
+        {
+        }
+
+        /// <summary>
         /// Indicates whether we received an error from the API
         /// </summary>
         [JsonProperty("hasError")]

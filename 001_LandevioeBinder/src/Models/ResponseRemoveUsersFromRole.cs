@@ -7,11 +7,11 @@ namespace Landevio.eBinder.Models
         public ResponseAssignUsersToRole()
         {
             // Filled from the "created" key; starts empty so Added is never null.
-            Added = new System.Collections.Generic.List<UserRoleAccess>();
+            Added = new System.Collections.Generic.List<RoleUserAccessModel>();
         }
 
         [JsonProperty("created")]
-        public System.Collections.Generic.List<UserRoleAccess> Added { get; set; }
+        public System.Collections.Generic.List<RoleUserAccessModel> Added { get; set; }
     }
 
     /// <summary>
