@@ -505,7 +505,7 @@ namespace Landevio.eBinder.Clients
         /// <param name="newName">New name of the binder</param>
         public ResponseRenameBinder RenameBinder(String teamId, String binderId, String newName)
         {
-            Validator.ValidateHex (teamId, "templateId", 24);
+            Validator.ValidateHex (teamId, "teamId", 24);
             Validator.ValidateHex (binderId, "binderId", 24);
             Validator.ValidateNonNullString (newName, "newName", -1);
 
@@ -577,9 +577,9 @@ namespace Landevio.eBinder.Clients
         /// <param name="newName">New name of the folder</param>
         public ResponseRenameFolder RenameFolder(String teamId, String binderId, String folderId, String newName)
         {
-            Validator.ValidateHex (teamId, "templateId", 24);
+            Validator.ValidateHex (teamId, "teamId", 24);
             Validator.ValidateHex (binderId, "binderId", 24);
-            Validator.ValidateHex (binderId, "folderId", 24);
+            Validator.ValidateHex (folderId, "folderId", 24);
             Validator.ValidateNonNullString (newName, "newName", -1);
 
             // Folders are renamed through a PATCH on the binder's folders collection, and the

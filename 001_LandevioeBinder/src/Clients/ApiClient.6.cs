@@ -996,7 +996,7 @@ namespace Landevio.eBinder.Clients
                             userToRoleAssignmentResponse = new ResponseUserToRoleAssignment();
                             userToRoleAssignmentResponse.StatusCode = (int)response.StatusCode;
                             userToRoleAssignmentResponse.Added.AddRange(assignUsers);
-                            userToRoleAssignmentResponse.Added.AddRange(removeUsers);
+                            userToRoleAssignmentResponse.Removed.AddRange(removeUsers);
                             break;
                         default:
                             log.ErrorFormat("A call to `{0}` returned unexpected status code. {1}", _url, response.StatusCode);

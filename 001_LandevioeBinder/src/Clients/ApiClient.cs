@@ -946,7 +946,7 @@ namespace Landevio.eBinder.Clients
         public ResponseExecuteWorkflow
             ExecuteActionGroupApproveReject(List<ApproveRejectDocumentAttributes> documents, string externalCreatorEmail)
         {
-            var actionGroupId = "123";
+            var actionGroupId = "ApproveReject";
             var path = $"/api/action-groups/{actionGroupId}";
 
             var method = Method.POST;

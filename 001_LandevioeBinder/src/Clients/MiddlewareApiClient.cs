@@ -192,9 +192,9 @@ namespace Landevio.eBinder.Clients
 
                 // Headers that can be hooked through the authentication provider
                 var json = ""; // Used to calculate content length
-                // The provider receives application/json with length 0, even though the body is
-                // multipart.
-                foreach (var header in authenticationProvider.CreateHeaders(method.ToString(), teamId, "application/json", json.Length))
+                // The provider receives the multipart type with length 0; the transport adds the
+                // boundary.
+                foreach (var header in authenticationProvider.CreateHeaders(method.ToString(), teamId, "multipart/form-data", json.Length))
                 {
                     client.AddDefaultHeader(header.Key, header.Value);
                 }

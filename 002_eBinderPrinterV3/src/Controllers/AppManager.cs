@@ -1,4 +1,3 @@
-using Landevio.eBinder.Common;
 using Landevio.eBinder.Models;
 using eBinderPrinterV3.Utilities;
 using log4net;
@@ -218,13 +217,12 @@ namespace eBinderPrinterV3.Controllers
         /// </summary>
         private bool HasCorrectFilePrivileges(string path)
         {
-            // get file permissions
-            FileSecurity security = new FileSecurity(path, AccessControlSections.Access);
-
             AuthorizationRuleCollection rules;
             WindowsIdentity identity;
             try
             {
+                // get file permissions
+                FileSecurity security = new FileSecurity(path, AccessControlSections.Access);
                 // Both inherited and explicit rules are read as SIDs, so they can be compared with
                 // the user SID string and the group SID collection.
                 rules = security.GetAccessRules(true, true, typeof(SecurityIdentifier));

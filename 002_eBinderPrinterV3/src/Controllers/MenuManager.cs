@@ -232,9 +232,9 @@ namespace eBinderPrinterV3.Controllers
             // If its the right button, popup the context menu
             if (e.Button == MouseButtons.Right)
             {
-                // Calls NotifyIcon's non-public ShowContextMenu by name. If GetMethod finds no
-                // such method it returns null and Invoke throws.
-                typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(notifyIcon, null);
+                // Calls NotifyIcon's non-public ShowContextMenu by name. Where there is no such
+                // method (Mono), the NotifyIcon shows its ContextMenuStrip itself.
+                typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(notifyIcon, null);
             }
         }
 
