@@ -53,6 +53,7 @@ namespace eBinderPrinterV3
 
                 var programKernel = kernel.Get<CustomApplicationContext>();
                 Application.Run(programKernel);
+                programKernel.Dispose();
 
             }
             catch (Exception ex)

@@ -127,6 +127,7 @@ namespace Landevio.eBinder.Clients
 
                 RestRequest request = new RestRequest(resourcePath, method);
                 request.RequestFormat = DataFormat.Json;
+                request.JsonSerializer = new Landevio.eBinder.RestSharp.Serializers.JsonSerializer(new JsonSerializer());
                 // Sends the checked JObject, not the original payload.
                 request.AddJsonBody(jsonObject);
                 IRestResponse response = client.Execute(request);
@@ -187,6 +188,7 @@ namespace Landevio.eBinder.Clients
                 }
                 RestRequest request = new RestRequest(resourcePath, method);
                 request.RequestFormat = DataFormat.Json;
+                request.JsonSerializer = new Landevio.eBinder.RestSharp.Serializers.JsonSerializer(new JsonSerializer());
                 request.AddJsonBody(jsonObject);
                 IRestResponse response = client.Execute(request);
 
@@ -245,6 +247,7 @@ namespace Landevio.eBinder.Clients
                 }
                 RestRequest request = new RestRequest(resourcePath, method);
                 request.RequestFormat = DataFormat.Json;
+                request.JsonSerializer = new Landevio.eBinder.RestSharp.Serializers.JsonSerializer(new JsonSerializer());
                 request.AddJsonBody(jsonObject);
                 IRestResponse response = client.Execute(request);
 
@@ -301,6 +304,7 @@ namespace Landevio.eBinder.Clients
                 }
                 RestRequest request = new RestRequest(resourcePath, method);
                 request.RequestFormat = DataFormat.Json;
+                request.JsonSerializer = new Landevio.eBinder.RestSharp.Serializers.JsonSerializer(new JsonSerializer());
                 request.AddJsonBody(jsonObject);
                 IRestResponse response = client.Execute(request);
 
