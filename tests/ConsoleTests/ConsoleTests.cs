@@ -184,6 +184,7 @@ namespace ConsoleTests
                 form.RenamePrintJob(job, "P6 Final.pdf");
 
                 Assert.True(File.Exists(Path.Combine(folder, "Printer$$Server$$ann$$2024-05-01$$10-00$$" + job.JobId + "$$P6 Final.pdf.eBinder")));
+                Assert.Equal("P6 Final.pdf", job.JobTitle);
                 Assert.Equal("The document was renamed to P6 Final.pdf.", Find<Label>(form, "lblMessage").Text);
             }
         }

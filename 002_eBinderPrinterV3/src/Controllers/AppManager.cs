@@ -490,9 +490,7 @@ namespace eBinderPrinterV3.Controllers
                 var pjData = tasks.FirstOrDefault();
                 if (pjData != null)
                 {
-                    // JobTitle is set to the full new file name, extension included, not to the
-                    // plain new name.
-                    pjData.JobTitle = newFileName;
+                    pjData.JobTitle = newPrintJobName;
                     pjData.FilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(printJob.FilePath), newFileName);
                 }
                 return true;

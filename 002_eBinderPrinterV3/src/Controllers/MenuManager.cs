@@ -80,6 +80,8 @@ namespace eBinderPrinterV3.Controllers
                 Text = DefaultTooltip,
                 Visible = true
             };
+            // Mono's NotifyIcon(IContainer) does not add itself; Add is a no-op where it did.
+            components.Add(notifyIcon);
 
             notifyIcon.ContextMenuStrip.Opening += ContextMenuStrip_Opening;
             notifyIcon.MouseUp += NotifyIcon_MouseUp;
