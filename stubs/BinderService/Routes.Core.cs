@@ -343,7 +343,7 @@ namespace BinderService
         #region Documents (L8)
 
         /// <summary>
-        /// Multipart upload (teamId, binderId, folderId, importedVia, file). To api/documents it makes
+        /// Multipart upload (teamId, binderId, folderId, importedVia, title, file). To api/documents it makes
         /// a new document; to api/documents/{documentId} a new version of that document.
         /// </summary>
         [Route("POST", "api/documents")]
@@ -373,7 +373,7 @@ namespace BinderService
             doc["teamId"] = binder["teamId"];
             doc["binderId"] = binder["id"];
             doc["folderId"] = string.IsNullOrWhiteSpace(folderId) ? null : folderId;
-            doc["title"] = System.IO.Path.GetFileNameWithoutExtension(file.FileName);
+            doc["title"] = req.Form["title"] ?? System.IO.Path.GetFileNameWithoutExtension(file.FileName);
             doc["ext"] = ext;
             doc["rawFilename"] = file.FileName;
             doc["file"] = fileInfo;

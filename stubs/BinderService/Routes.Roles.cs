@@ -330,7 +330,8 @@ namespace BinderService
                 case "document":
                     var item = Data.Find(objectType + "s", objectId);
                     if (item == null || !SameId(item["teamId"], teamId)) throw new HttpError(404, "No " + objectType + " with id " + objectId + " in this team.");
-                    var names = new List<string> { (string)item["name"] };
+                    var name = (string)item[objectType == "document" ? "title" : "name"];
+                    var names = new List<string> { name };
                     var parentId = objectType == "folder" ? (string)item["parentId"] : (string)item["folderId"];
                     for (var folder = parentId == null ? null : Data.Find("folders", parentId); folder != null;
                          folder = (string)folder["parentId"] == null ? null : Data.Find("folders", (string)folder["parentId"]))
@@ -339,7 +340,7 @@ namespace BinderService
                     }
                     var binder = objectType == "binder" ? null : Data.Find("binders", (string)item["binderId"]);
                     if (binder != null) names.Insert(0, (string)binder["name"]);
-                    return Tuple.Create((string)item["name"], "/" + team["name"] + "/" + string.Join("/", names));
+                    return Tuple.Create(name, "/" + team["name"] + "/" + string.Join("/", names));
                 default:
                     throw new HttpError(400, "Unknown object type `" + objectType + "`.");
             }

@@ -36,6 +36,8 @@ namespace LibraryTests
             Assert.Throws<ArgumentException>(() => client.GetBinders("not-a-team"));
             Assert.Throws<ArgumentNullException>(() => client.GetBinders(" "));
             Assert.Throws<ArgumentException>(() => client.GetTemplate("0123456789abcdef0123456z"));
+            Assert.Throws<ArgumentException>(() => client.IsUserInRole("0123456789abcdef01234567", "coordinator", "0123456789abcdef01234567"));
+            Assert.Throws<ArgumentException>(() => client.IsUserInRole("0123456789abcdef01234567", "0123456789abcdef01234567", "erin-walsh"));
             Assert.Throws<ArgumentException>(() => new HmacAuthenticationProvider("http://x", "u", "k", "short"));
         }
 

@@ -148,8 +148,9 @@ namespace LibraryTests
             var binderId = NewBinder("Documents");
             var folderId = client.CreateFolder(TeamId, binderId, null, "Inbox").Folder.Id;
             var bytes = Encoding.UTF8.GetBytes("%PDF-1.4 report é");
-            var doc = client.UploadDocument(TeamId, binderId, folderId, null, "report 1.pdf", "report 1", bytes).Document;
+            var doc = client.UploadDocument(TeamId, binderId, folderId, null, "report 1.pdf", "Monthly Report", bytes).Document;
             Assert.Equal(1, doc.Version);
+            Assert.Equal("Monthly Report", doc.Title);
             var v2 = client.UploadDocument(TeamId, binderId, folderId, doc.Id, "report 2.pdf", "report 2", new byte[] { 9, 8 }, "printer").Document;
             Assert.Equal(2, v2.Version);
 

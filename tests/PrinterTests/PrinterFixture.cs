@@ -13,15 +13,17 @@ using Xunit;
 namespace PrinterTests
 {
     /// <summary>
-    /// The binder-service stand-in in-process on the port App.config's region names (5290), and the
-    /// Jobs folder the program uses (set as Program.Main sets it, before AppManager is first touched).
+    /// The binder-service stand-in in-process on the port App.config's region names (5290), and a
+    /// Jobs folder of the tests' own, set as Program.Main sets the machine's, before AppManager is
+    /// first touched; the machine's Jobs folder is left alone.
     /// </summary>
     public class PrinterFixture : IDisposable
     {
-        public static readonly string JobsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), CustomSettings.APPLICATION_NAME, CustomSettings.PRINTJOB_FOLDER_NAME);
+        public static readonly string JobsPath = Path.Combine(Path.GetTempPath(), "PrinterTests-" + Guid.NewGuid().ToString("N"));
 
         public PrinterFixture()
         {
+            Directory.CreateDirectory(JobsPath);
             Config.Instance.LocalPath = JobsPath;
             Server = new BinderServer();
             Server.Start(5290);
@@ -29,7 +31,11 @@ namespace PrinterTests
 
         public BinderServer Server { get; }
 
-        public void Dispose() => Server.Stop();
+        public void Dispose()
+        {
+            Server.Stop();
+            Directory.Delete(JobsPath, true);
+        }
 
         /// <summary>The program's kernel and its application context, as Program.Main builds them.</summary>
         public static (StandardKernel kernel, CustomApplicationContext context) Start()

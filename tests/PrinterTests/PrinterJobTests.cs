@@ -91,8 +91,6 @@ namespace PrinterTests
         public void P3_PrintedFileIsEncryptedQueuedAndAnnounced()
         {
             StoreSignIn();
-            Directory.CreateDirectory(JobsPath);
-            foreach (var file in Directory.GetFiles(JobsPath)) File.Delete(file);
             string name = "PDF$$SRV$$ann$$2024-01-02$$10-00$$7$$Report.pdf";
             File.WriteAllText(Path.Combine(JobsPath, "PDF$$SRV$$ann$$2024-01-02$$09-00$$6$$Left.pdf"), "left over");
 

@@ -110,6 +110,7 @@ namespace Landevio.eBinder.Clients
                     request.AddParameter("documentId", documentId);
                 }
                 request.AddParameter("importedVia", importedVia);
+                request.AddParameter("title", documentTitle);
                 // The part is always labelled as a Word OpenXML document, whatever extension
                 // fileName has.
                 request.AddFileBytes("file", buffer, fileName, "application/vnd.openxmlformats-officedocument.wordprocessingml.document");
@@ -626,8 +627,8 @@ namespace Landevio.eBinder.Clients
         {
             //Validate core attributes
             Validator.ValidateHex(teamId, "teamId");
-            Validator.ValidateHex(teamId, "roleId");
-            Validator.ValidateHex(teamId, "userId");
+            Validator.ValidateHex(roleId, "roleId");
+            Validator.ValidateHex(userId, "userId");
 
             // In the path the user segment comes before the role segment, which is the reverse of
             // the parameter order.
