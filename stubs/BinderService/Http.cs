@@ -150,11 +150,11 @@ namespace BinderService
             }, status);
         }
 
-        /// <summary>File bytes with content-disposition: attachment; filename="url-encoded name".</summary>
+        /// <summary>File bytes with Content-Disposition: attachment; filename="url-encoded name".</summary>
         public static Reply File(byte[] bytes, string fileName, string contentType = "application/octet-stream")
         {
             var reply = new Reply { Bytes = bytes, ContentType = contentType ?? "application/octet-stream" };
-            reply.Headers["content-disposition"] = "attachment; filename=\"" + Uri.EscapeDataString(fileName ?? "file") + "\"";
+            reply.Headers["Content-Disposition"] = "attachment; filename=\"" + Uri.EscapeDataString(fileName ?? "file") + "\"";
             return reply;
         }
 

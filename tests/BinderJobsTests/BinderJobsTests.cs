@@ -160,6 +160,11 @@ namespace BinderJobsTests
                 Assert.Equal(Flatten(permission.Tree.Permissions.Take(1)).Select(l => l.ClientId), granted);
             }
             Assert.Equal(404, client.GetRolePermissionsForFolder(TeamId, doc, role.Id).StatusCode);
+
+            // A leaf read from "permissions": null is written without children.
+            var subject = reads[3]().ToObjectPermission();
+            subject.Tree.Permissions.Last().Permissions = null;
+            Assert.Equal(200, writes[3](subject).StatusCode);
         }
 
         private static IEnumerable<PrivilegeLeaf> Flatten(IEnumerable<PrivilegeLeaf> leaves)
@@ -172,7 +177,7 @@ namespace BinderJobsTests
         {
             const string json = "{\"subject\":{\"id\":\"r1\",\"type\":\"role\"},\"tree\":{\"id\":\"t\",\"type\":\"team\",\"permissions\":{" +
                                 "\"a\":{\"name\":\"A\",\"has\":false,\"clientId\":\"a\",\"permissions\":{\"b\":{\"name\":\"B\",\"has\":true,\"clientId\":\"b\",\"parents\":[\"a\"]}}}," +
-                                "\"c\":{\"name\":\"C\",\"has\":true,\"clientId\":\"c\"}}}}";
+                                "\"c\":{\"name\":\"C\",\"has\":true,\"clientId\":\"c\",\"permissions\":[]}}}}";
             var tree = JsonConvert.DeserializeObject<ResponseGetPermissions>(json).Tree;
             Assert.Equal(new[] { "a", "c" }, tree.Permissions.Select(l => l.ClientId));
             Assert.Equal(new[] { "a" }, tree.Permissions[0].Permissions.Single().Parents);

@@ -111,6 +111,8 @@ namespace LibraryTests
             Assert.Equal(200, client.DeleteBinder(TeamId, created.Binder.Id, "test over").StatusCode);
             Assert.False(client.DoesBinderExist(TeamId, name + " renamed").Exists);
             Assert.Equal(404, client.DeleteBinder(TeamId, created.Binder.Id, "again").StatusCode);
+            // Nothing listens on port 1: the listing gets no reply.
+            Assert.True(new ApiClient(new NoOpAuthenticationProvider("http://127.0.0.1:1")).DoesBinderExist(TeamId, name).HasError);
         }
 
         [Fact]

@@ -29,8 +29,15 @@ namespace PrinterTests
             CustomSettings.SetCredentials("ann@example.com", "at.token", "rt.token", expiry);
             CustomSettings.DefaultRegion = "Local";
 
-            Assert.Equal(("ann@example.com", "at.token", "rt.token", expiry, "Local"),
-                (CustomSettings.Username, CustomSettings.AccessToken, CustomSettings.RefreshToken, CustomSettings.AccessTokenExpiration, CustomSettings.DefaultRegion));
+            // Read back on a machine whose culture puts the day first.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+            try
+            {
+                Assert.Equal(("ann@example.com", "at.token", "rt.token", expiry, "Local"),
+                    (CustomSettings.Username, CustomSettings.AccessToken, CustomSettings.RefreshToken, CustomSettings.AccessTokenExpiration, CustomSettings.DefaultRegion));
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             Assert.DoesNotContain("ann", eBinderPrinterV3.Properties.Settings.Default.username);
 
             CustomSettings.ClearCredentials();

@@ -103,11 +103,10 @@ namespace Landevio.eBinder.Clients
                         result = JsonConvert.DeserializeObject<ResponseDownloadFile>(response.Content);
                         break;
                     case System.Net.HttpStatusCode.OK: // 200
-                        // Header names are compared case-sensitively here, so only a lower-case
-                        // "content-disposition" header is found. If it is absent, FileName stays
-                        // null.
+                        // Header names are compared without regard to case. If the
+                        // Content-Disposition header is absent, FileName stays null.
                         Parameter contentDisposition = ((new List<Parameter>(response.Headers))
-                                                                .Find(x => x.Name == "content-disposition"));
+                                                                .Find(x => string.Equals(x.Name, "content-disposition", StringComparison.OrdinalIgnoreCase)));
                         string fileName = null;
 
                         if (contentDisposition != null)
@@ -331,7 +330,7 @@ namespace Landevio.eBinder.Clients
                         break;
                     case System.Net.HttpStatusCode.OK: // 200
                         Parameter contentDisposition = ((new List<Parameter>(response.Headers))
-                                                                .Find(x => x.Name == "content-disposition"));
+                                                                .Find(x => string.Equals(x.Name, "content-disposition", StringComparison.OrdinalIgnoreCase)));
                         string fileName = null;
 
                         if (contentDisposition != null)
@@ -455,7 +454,7 @@ namespace Landevio.eBinder.Clients
                         break;
                     case System.Net.HttpStatusCode.OK: // 200
                         Parameter contentDisposition = ((new List<Parameter>(response.Headers))
-                                                                .Find(x => x.Name == "content-disposition"));
+                                                                .Find(x => string.Equals(x.Name, "content-disposition", StringComparison.OrdinalIgnoreCase)));
                         string fileName = null;
 
                         if (contentDisposition != null)
@@ -474,7 +473,7 @@ namespace Landevio.eBinder.Clients
                                 // in group 2, or everything up to the next ';' or newline. For
                                 // example, from attachment; filename=report.pdf it captures
                                 // "report.pdf". If the regex also fails, FileName stays null.
-                                Regex reFileName = new Regex("filename[^;=\\n]*=((['\"]).*?\\2 |[^;\\n]*)");
+                                Regex reFileName = new Regex("filename[^;=\\n]*=((['\"]).*?\\2|[^;\\n]*)");
                                 Match match = reFileName.Match(contentDisposition.Value.ToString());
                                 if (match.Success)
                                 {
@@ -726,7 +725,7 @@ namespace Landevio.eBinder.Clients
             {
                 // On error the method returns null, so IsUserInTeam falls back to the placeholder
                 // id and reports the user as not in the team.
-                log.ErrorFormat("Error while retrieving Team Users: {0}");
+                log.ErrorFormat("Error while retrieving Team Users: {0}", resGetUsers.Message ?? resGetUsers.Error);
                 return null;
             }
 
@@ -809,8 +808,8 @@ namespace Landevio.eBinder.Clients
                 catch (System.Exception ex)
                 {
                     log.ErrorFormat("Failed retrieving teams with error: {0}", ex.Message);
-                    // A JSON or deserialize failure returns null. DoesBinderExist dereferences
-                    // this result, so null propagates there as a NullReferenceException.
+                    // A JSON or deserialize failure returns null; DoesBinderExist reports it as
+                    // an error.
                     return null;
                 }
             }
@@ -838,8 +837,8 @@ namespace Landevio.eBinder.Clients
             ResponseDoesBinderExist resDoesBinderExists = new ResponseDoesBinderExist();
 
             // This is a full binder listing for the team; the name match is done on the client
-            // side.
-            ResponseGetBinders resGetBinders = GetBinders(teamId);
+            // side. A listing that failed without a reply counts as an error.
+            ResponseGetBinders resGetBinders = GetBinders(teamId) ?? new ResponseGetBinders { Error = "No valid response from the binders listing." };
 
             // If went wrong, populate responseDoesBinderExist and returns
             if (resGetBinders.HasError) 

@@ -333,7 +333,7 @@ namespace Landevio.eBinder.Clients
                 var data = new
                 {
                     ids = documentIds.ToArray(),
-                    expiration = expirationDate == null ? null : ((DateTime)expirationDate).ToString("r")
+                    expiration = expirationDate == null ? null : ((DateTime)expirationDate).ToUniversalTime().ToString("r")
                 };
 
                 // This string is only used for its length in the headers. The body itself is

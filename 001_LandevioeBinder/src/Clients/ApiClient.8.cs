@@ -559,10 +559,11 @@ namespace Landevio.eBinder.Clients
                     case 200:
                         responseObject = new ResponseRemoveUserFromTeam();
                         break;
-                    case 400:
-                    // A 401 here does not raise AuthenticationFailed, unlike the other calls. The
-                    // body is only deserialized.
                     case 401:
+                        OnAuthenticationFailed(EventArgs.Empty);
+                        responseObject = JsonConvert.DeserializeObject<ResponseRemoveUserFromTeam>(response.Content);
+                        break;
+                    case 400:
                     case 404:
                         responseObject = JsonConvert.DeserializeObject<ResponseRemoveUserFromTeam>(response.Content);
                         break;
@@ -571,6 +572,9 @@ namespace Landevio.eBinder.Clients
                         responseObject = JsonConvert.DeserializeObject<ResponseRemoveUserFromTeam>(response.Content);
                         break;
                 }
+                // An error reply with an empty body deserializes to null; its status is still
+                // returned.
+                responseObject = responseObject ?? new ResponseRemoveUserFromTeam();
                 responseObject.StatusCode = (int)response.StatusCode;
                 return responseObject;
             }

@@ -393,11 +393,9 @@ namespace Landevio.eBinder.Clients
                             JsonConvert.DeserializeObject<ResponseDownloadFile>(response.Content);
                         break;
                     case 200:
-                        // The header name is matched exactly in lower case, so a server that sends
-                        // "Content-Disposition" with other casing yields a null FileName even on a
-                        // 200.
+                        // The header name is matched without regard to case.
                         Parameter parameter = response.Headers.ToList()
-                            .Find(x => x.Name == "content-disposition");
+                            .Find(x => string.Equals(x.Name, "content-disposition", StringComparison.OrdinalIgnoreCase));
 // Check if header was provided and carried right data.
                         string fileName = null;
                         if (parameter != null)
@@ -973,10 +971,9 @@ namespace Landevio.eBinder.Clients
                 // headers will not match.
                 string body =JsonConvert.SerializeObject(actionGroupApproveReject);
 
-                // Length here is the count of UTF-16 characters, which equals the byte count only
-                // while the JSON is plain ASCII; a name with "é" makes it one short of the UTF-8
-                // bytes.
-                foreach (var (k, v) in authenticationProvider.CreateHeaders(method.ToString(),contentType:"application/json",contentLength:body.Length))
+                // The length is the count of UTF-8 bytes that are sent, so a name with "é" counts
+                // two.
+                foreach (var (k, v) in authenticationProvider.CreateHeaders(method.ToString(),contentType:"application/json",contentLength:System.Text.Encoding.UTF8.GetByteCount(body)))
                 {
                     client.AddDefaultHeader(k, v);
                 }

@@ -99,7 +99,9 @@ namespace Landevio.eBinder.Models
 
             var permissions = new List<PrivilegeLeaf>();
 
-            var jsonObject = JObject.Load(reader);
+            // The service sends an empty array for a privilege with no children, which gives an
+            // empty list.
+            var jsonObject = JToken.Load(reader);
 
             foreach (JToken item in jsonObject.Children())
             {

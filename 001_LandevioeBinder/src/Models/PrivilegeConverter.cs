@@ -49,9 +49,10 @@ namespace Landevio.eBinder.Models
                 writer.WriteEndArray();
             }
 
-            // A leaf with no children writes no "permissions" property, and reading that back
-            // leaves Permissions empty.
-            if (value.Permissions.Count() > 0)
+            // A leaf with no children, or with the null Permissions that reading a null or string
+            // value leaves, writes no "permissions" property, and reading that back leaves
+            // Permissions empty.
+            if (value.Permissions != null && value.Permissions.Count() > 0)
             {
                 writer.WritePropertyName("permissions");
                 writer.WriteStartObject();
@@ -119,11 +120,11 @@ namespace Landevio.eBinder.Models
 
                 if (permissions.HasValues)
                 {
-                    // Each child value is a wrapper object keyed by the child's ClientId, so it is
-                    // parsed recursively the same way as the root.
-                    foreach (var permission in permissions.Values())
+                    // Each child is a property keyed by the child's ClientId; it is wrapped in an
+                    // object of its own, so it is parsed recursively the same way as the root.
+                    foreach (var permission in permissions.Children())
                     {
-                        payload.Permissions.Add(ParsePermissionsObject(permission));
+                        payload.Permissions.Add(ParsePermissionsObject(new JObject(permission)));
                     }
                 }
             }

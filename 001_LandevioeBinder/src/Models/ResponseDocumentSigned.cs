@@ -55,7 +55,7 @@ namespace Landevio.eBinder.Models
         /// Datetime of when the user signed the document.
         /// </summary>
         [JsonProperty("signedAt")]
-        private DateTime? SignedAt { get; set; }
+        public DateTime? SignedAt { get; set; }
 
         /// <summary>
         /// Version of the document that was signed

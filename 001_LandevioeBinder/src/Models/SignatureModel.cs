@@ -42,7 +42,7 @@ namespace Landevio.eBinder.Models
         /// <summary>
         /// Date the signature request was created
         /// </summary>
-        [JsonProperty("createdBy")]
+        [JsonProperty("createdAt")]
         public DateTime CreatedBy { get; set; }
 
         /// <summary>

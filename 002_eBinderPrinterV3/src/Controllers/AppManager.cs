@@ -137,13 +137,13 @@ namespace eBinderPrinterV3.Controllers
             // deleted instead of being queued.
             if (Models.CustomSettings.IsAuthenticated)
             {
-                // The rescan rebuilds DocumentsInQueue from disk, and the document is then
-                // appended again. A file already matched by the scan can therefore appear twice
-                // until the next refresh.
+                // The rescan rebuilds DocumentsInQueue from disk; the document is appended only
+                // when the scan did not already match its file.
                 RefreshPrintQueue();
                 var docAttribs = new Models.PrintJobAttributes(e.FileName);
                 var fileTitle = docAttribs.JobTitle;
-                appState.DocumentsInQueue.Add(docAttribs);
+                if (!appState.DocumentsInQueue.Any(x => x.FilePath == docAttribs.FilePath))
+                    appState.DocumentsInQueue.Add(docAttribs);
                 OnStateChanged(new StateChangedEventArgs()
                 {
                     ChangeType = ChangeTypeEnum.DocumentPrinted,
@@ -200,9 +200,10 @@ namespace eBinderPrinterV3.Controllers
         {
             printJobs.ForEach(job =>
             {
-                // This throws if a job's FilePath is no longer in the queue, because
-                // FirstOrDefault returns null there.
-                appState.DocumentsInQueue.Where(x => x.FilePath == job.FilePath).FirstOrDefault().HasPHI = job.HasPHI;
+                // A job whose FilePath is no longer in the queue is passed over.
+                var queued = appState.DocumentsInQueue.Where(x => x.FilePath == job.FilePath).FirstOrDefault();
+                if (queued != null)
+                    queued.HasPHI = job.HasPHI;
             });
 
             // The refresh rescans the disk and keeps the flags just set, since they are carried
@@ -238,6 +239,8 @@ namespace eBinderPrinterV3.Controllers
             var hasFullControl = false;
             string currentLoggedInUser = identity.User.Value;
 
+            // The identity holds a token handle, released when the rules have been read.
+            using (identity)
             foreach (FileSystemAccessRule rule in rules)
             {
                 // Check if the rule applies to the current user or any group the user is a member of

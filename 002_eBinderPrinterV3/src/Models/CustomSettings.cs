@@ -104,9 +104,9 @@ namespace eBinderPrinterV3.Models
             {
                 using (SecureString senc = Utilities.SecureIt.DecryptString(Properties.Settings.Default.accessTokenExpiration))
                 {
-                    // Written with the invariant culture. When TryParse cannot read the text, the
-                    // result stays DateTime.MinValue.
-                    _ = DateTime.TryParse(Utilities.SecureIt.ToInsecureString(senc), out DateTime result);
+                    // Written and read with the invariant culture. When TryParse cannot read the
+                    // text, the result stays DateTime.MinValue.
+                    _ = DateTime.TryParse(Utilities.SecureIt.ToInsecureString(senc), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result);
                     return result;
                 }
             }

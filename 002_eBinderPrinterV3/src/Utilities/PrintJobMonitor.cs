@@ -33,8 +33,8 @@ namespace eBinderPrinterV3.Utilities
         public string PrintJobTargetPath { get; set; }
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// This extension marks jobs that are already encrypted. Both the watcher and the startup
-        /// scan skip these files, so a job is never encrypted twice.
+        /// This extension marks jobs that are already encrypted. Both the watcher's Created handling
+        /// and the startup scan skip these files, so a job is never encrypted twice.
         /// </summary>
         private static readonly string EXTENSION = ".eBinder";
 
@@ -102,9 +102,10 @@ namespace eBinderPrinterV3.Utilities
         private void Fsw_eventHandler(Object sender, FileSystemEventArgs e)
         {
             var sleepInterval = 100;
-            // Writing a .eBinder file raises its own Created event, and removing one raises
-            // Deleted. Both are ignored here, so only plain job files drive processing.
-            if (_IOHelper.GetExtention(e.FullPath).Equals(EXTENSION, StringComparison.InvariantCultureIgnoreCase)) return;
+            // Plain job files drive processing when created, and .eBinder jobs are reported when
+            // removed. The Created event of a written .eBinder file and the Deleted event of a
+            // processed plain file are ignored.
+            if (_IOHelper.GetExtention(e.FullPath).Equals(EXTENSION, StringComparison.InvariantCultureIgnoreCase) != (e.ChangeType == WatcherChangeTypes.Deleted)) return;
             switch (e.ChangeType)
             {
                 case WatcherChangeTypes.Created:
