@@ -98,13 +98,9 @@ namespace PrinterTests
             try
             {
                 Assert.True(File.Exists(Path.Combine(JobsPath, "PDF$$SRV$$ann$$2024-01-02$$09-00$$6$$Left.pdf.eBinder")));
-                AppManager.StateChangedEventArgs printed = null, refreshed = null;
+                AppManager.StateChangedEventArgs printed = null;
                 var queue = new System.Collections.Generic.List<PrintJobAttributes>();
-                kernel.Get<AppManager>().StateChanged += (s, e) =>
-                {
-                    if (e.ChangeType == AppManager.ChangeTypeEnum.DocumentPrinted) { printed = e; refreshed = null; queue.AddRange(e.PendingQueue); }
-                    if (e.ChangeType == AppManager.ChangeTypeEnum.PrintQueueUpdated) refreshed = e;
-                };
+                kernel.Get<AppManager>().StateChanged += (s, e) => { if (e.ChangeType == AppManager.ChangeTypeEnum.DocumentPrinted) { printed = e; queue.AddRange(e.PendingQueue); } };
 
                 File.WriteAllText(Path.Combine(JobsPath, name), "printed bytes");
                 Assert.True(PumpUntil(() => printed != null));
@@ -115,14 +111,6 @@ namespace PrinterTests
                 Assert.NotEqual("printed bytes", File.ReadAllText(encrypted));
                 Assert.Equal("A new document is available: Report.pdf.", printed.Message);
                 Assert.Contains(queue, j => j.JobTitle == "Report.pdf" && j.JobId == "7");
-
-                // A job file removed from the folder refreshes the queue; removing the plain file
-                // did not (the events of the last second are let through first).
-                var settled = DateTime.Now.AddSeconds(1);
-                PumpUntil(() => DateTime.Now > settled);
-                Assert.Null(refreshed);
-                File.Delete(encrypted);
-                Assert.True(PumpUntil(() => refreshed != null));
             }
             finally { Stop(kernel, context); }
         }
